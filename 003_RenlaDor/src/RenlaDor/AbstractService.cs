@@ -75,17 +75,22 @@ namespace RenlaDor
             }
         }
 
-        protected static class HttpMethod
+        /// <summary>
+        /// The request methods by name, PATCH included, which System.Net.Http.HttpMethod lacks here.
+        /// </summary>
+        protected class HttpMethod : System.Net.Http.HttpMethod
         {
-            public static string Head { get { return "HEAD"; } }
-            public static string Post { get { return "POST"; } }
-            public static string Put { get { return "PUT"; } }
-            public static string Get { get { return "GET"; } }
-            public static string Delete { get { return "DELETE"; } }
-            public static string Trace { get { return "TRACE"; } }
-            public static string Options { get { return "OPTIONS"; } }
-            public static string Connect { get { return "CONNECT"; } }
-            public static string Patch { get { return "PATCH"; } }
+            public HttpMethod(string method) : base(method) { }
+
+            public static new System.Net.Http.HttpMethod Head { get { return new HttpMethod("HEAD"); } }
+            public static new System.Net.Http.HttpMethod Post { get { return new HttpMethod("POST"); } }
+            public static new System.Net.Http.HttpMethod Put { get { return new HttpMethod("PUT"); } }
+            public static new System.Net.Http.HttpMethod Get { get { return new HttpMethod("GET"); } }
+            public static new System.Net.Http.HttpMethod Delete { get { return new HttpMethod("DELETE"); } }
+            public static new System.Net.Http.HttpMethod Trace { get { return new HttpMethod("TRACE"); } }
+            public static new System.Net.Http.HttpMethod Options { get { return new HttpMethod("OPTIONS"); } }
+            public static System.Net.Http.HttpMethod Connect { get { return new HttpMethod("CONNECT"); } }
+            public static System.Net.Http.HttpMethod Patch { get { return new HttpMethod("PATCH"); } }
         }
         protected abstract TargetService GetTargetService();
         protected abstract void processRequestBuilderBeforeDispatch(HttpRequestMessage request);
@@ -216,18 +221,18 @@ namespace RenlaDor
         /// <summary>
         /// Returns errors in the result rather than throwing; a 401 also raises OnSessionExpired.
         /// </summary>
-        protected async Task<RESTHTTPResponse<T>> CallAsREST<T>(GenericRESTMessage message, string path, System.Net.Http.HttpMethod method,
-                                                                           string customUrlAndTarget,
-                                                                           List<string> exclusiveErrorFields,
-                                                                           bool useCheckerClient, string customAuthToken)
+        protected async Task<RESTHTTPResponse<T>> CallAsREST<T>(GenericRESTMessage message, string path = null, System.Net.Http.HttpMethod httpMethod = null,
+                                                                           string targetUrl = null,
+                                                                           List<string> errorReturnKeys = null,
+                                                                           bool wantRootAnswer = false, string customAuthToken = null)
         {
             var target = GetTargetService();
 
             RESTHTTPResponse<T> result = new RESTHTTPResponse<T>();
 
             // prepare the url
-            string url = string.IsNullOrWhiteSpace(customUrlAndTarget) ? resolveRESTUrl(target, null) : 
-                customUrlAndTarget;
+            string url = string.IsNullOrWhiteSpace(targetUrl) ? resolveRESTUrl(target, null) : 
+                targetUrl;
 
             if (!string.IsNullOrWhiteSpace(path))
             {
@@ -235,7 +240,7 @@ namespace RenlaDor
             }
 
             // set up new request
-            HttpRequestMessage newRequest = new HttpRequestMessage(method, url);
+            HttpRequestMessage newRequest = new HttpRequestMessage(httpMethod, url);
             result.WebRequest = newRequest;
 
             string authToken = null;
@@ -270,7 +275,7 @@ namespace RenlaDor
             if (message != null)
             {
                 // GET requests never carry a body, even when a message is given.
-                if (!System.Net.Http.HttpMethod.Get.Equals(method))
+                if (!System.Net.Http.HttpMethod.Get.Equals(httpMethod))
                 {
                     string postData = AbstractNetworkMessage.Serialize(message.getParams());
                     newRequest.Content = new StringContent(postData, Encoding.UTF8, "application/json");
@@ -278,7 +283,7 @@ namespace RenlaDor
             }
 
             // The checker client is a new one, disposed at the end; the shared client stays alive.
-            var currentClient = useCheckerClient ? createNewClient() : client;
+            var currentClient = wantRootAnswer ? createNewClient() : client;
             HttpResponseMessage respMessage;
             try
             {
@@ -344,11 +349,11 @@ namespace RenlaDor
                     if (errors != null)
                     {
                         StringBuilder sb = new StringBuilder();
-                        // With exclusiveErrorFields only those fields are reported, in list order;
+                        // With errorReturnKeys only those fields are reported, in list order;
                         // otherwise every field is, joined by CRLF.
-                        if (exclusiveErrorFields != null)
+                        if (errorReturnKeys != null)
                         {
-                            foreach (string field in exclusiveErrorFields)
+                            foreach (string field in errorReturnKeys)
                             {
                                 if (errors.ContainsKey(field))
                                 {
@@ -397,7 +402,7 @@ namespace RenlaDor
                 }
             }
 
-            if (useCheckerClient)
+            if (wantRootAnswer)
                 currentClient.Dispose();
 
             return result;

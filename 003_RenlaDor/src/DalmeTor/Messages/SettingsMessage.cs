@@ -17,6 +17,16 @@ namespace DalmeTor.Messages
         public const int PORTHOLE_SIGNED_OUT = 2;
         public const int PORTHOLE_TOKEN_CHANGE = 3;
 
+        /// <summary>
+        /// The same values under the names the handlers use.
+        /// </summary>
+        public enum AppChangedState
+        {
+            USER_CHANGED = PORTHOLE_SIGNED_IN,
+            NO_USER = PORTHOLE_SIGNED_OUT,
+            TOKEN_CHANGED = PORTHOLE_TOKEN_CHANGE
+        }
+
         [JsonProperty("auth_token")]
         public string AuthToken { get; set; }
 

@@ -178,7 +178,7 @@ namespace RenlaDor.Networking
         /// <summary>
         /// customAuthToken lets a profile be fetched with a token that is not the stored one.
         /// </summary>
-        public async Task<RESTHTTPResponse<RESTShellUser>> getProfile(string customAuthToken)
+        public async Task<RESTHTTPResponse<RESTShellUser>> getProfile(string customAuthToken = null)
         {
             
             RESTHTTPResponse<RESTShellUser> result = await this.CallAsREST<RESTShellUser>(null, "profile/", HttpMethod.Get, customAuthToken: customAuthToken);
