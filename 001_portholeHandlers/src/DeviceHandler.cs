@@ -98,7 +98,7 @@ namespace porthole.Handlers
 		/// </summary>
 		public async Task<List<System.Management.Automation.ErrorRecord>> commandConnectToDevice(String serial)
 		{
-			this.portsUrl = "https://apps.telrato.com/devices/" + serial + "/ports/";
+			this.portsUrl = ShellAPI.Instance().GetShellRESTService().getRESTUrl() + "devices/" + serial + "/ports/";
 			iStdIn = GetStdHandle(STD_INPUT_HANDLE);
 			iStdOut = GetStdHandle(STD_OUTPUT_HANDLE);
 
@@ -244,7 +244,7 @@ namespace porthole.Handlers
 				return this.Errors;
 			}
 
-			this.portsUrl = "https://apps.telrato.com/devices/" + deviceId + "/ports/";
+			this.portsUrl = ShellAPI.Instance().GetShellRESTService().getRESTUrl() + "devices/" + deviceId + "/ports/";
 			commandToDispatch = command;
 			await Task.Factory.StartNew(() => {
 				shellHandler = new ShellRoutingHandler(deviceId);
@@ -421,7 +421,7 @@ namespace porthole.Handlers
 			identity = e;
 			try
 			{
-				RESTHTTPResponse<RESTPortsResponse> response = await ShellAPI.Instance().GetShellRESTService().callPorts(portsUrl, identity);
+				RESTHTTPResponse<RESTPortsResponse> response = await ShellAPI.Instance().GetShellRESTService().callPorts(portsUrl, identity, null, ShellRESTService.M2MServiceType.TERMINAL);
 
 				// OK
 				if (response.ok())
@@ -546,7 +546,7 @@ namespace porthole.Handlers
 		{
 			this.lastCols = System.Console.WindowWidth;
 			this.lastRows = System.Console.WindowHeight;
-			DimensionMessage dim = new DimensionMessage(System.Console.WindowWidth, System.Console.WindowHeight);
+			DimensionMessage dim = new DimensionMessage(System.Console.WindowHeight, System.Console.WindowWidth);
 			shellHandler.DispatchCommand(new ShellCommand(currentDeviceConnection, M2MCode.REQUEST_SEND_CONTROL, Encoding.UTF8.GetBytes(dim.Serialize())));
 		}
 
@@ -767,7 +767,7 @@ namespace porthole.Handlers
 		{
 			List<System.Management.Automation.ErrorRecord> errors = new List<System.Management.Automation.ErrorRecord>();
 			Console.WriteLine("Rebooting device...");
-			RESTHTTPResponse<AbstractMessage> response = await ShellAPI.Instance().GetShellRESTService().callReboot("https://apps.telrato.com/devices/" + deviceId + "/reboot/");
+			RESTHTTPResponse<AbstractMessage> response = await ShellAPI.Instance().GetShellRESTService().callReboot(ShellAPI.Instance().GetShellRESTService().getRESTUrl() + "devices/" + deviceId + "/reboot/");
 			if (response.ok())
 			{
 				if (!this.isCmdlet)

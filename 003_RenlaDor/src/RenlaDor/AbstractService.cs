@@ -24,6 +24,12 @@ namespace RenlaDor
     {
         private const string VERSION_URL = "https://telrato.telrato.com/static/files/app_versions.json";
 
+        /// <summary>
+        /// TELRATO_API_URL, when set, stands for every host the code names: the REST base, the
+        /// device URLs, the routing service and the availability probe.
+        /// </summary>
+        public static readonly string API_URL_SETTING = Environment.GetEnvironmentVariable("TELRATO_API_URL");
+
         public Action OnSessionExpired;
         private HttpClient client;
         protected static string _userAgent = "";
@@ -122,6 +128,8 @@ namespace RenlaDor
         protected String resolveRESTUrl(TargetService target, string customApiDomain)
         {
             string url = null;
+            if (!string.IsNullOrWhiteSpace(API_URL_SETTING))
+                return API_URL_SETTING.TrimEnd('/') + "/";
             url = string.Format("{0}://{1}{2}/", API_SCHEME, (!string.IsNullOrEmpty(target.getService()) ? target.getService() + "." : ""), 
                 (string.IsNullOrWhiteSpace(customApiDomain) ? getApiDomain() : customApiDomain));
 

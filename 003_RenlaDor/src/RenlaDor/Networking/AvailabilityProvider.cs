@@ -32,7 +32,7 @@ namespace RenlaDor.Networking
 
         public static void Init()
         {
-            Instance.CheckForInternetConnection();
+            Instance.networkAvailable = Instance.CheckForInternetConnection();
         }
 
         public static AvailabilityProvider Instance
@@ -68,7 +68,7 @@ namespace RenlaDor.Networking
             {
                 using (var client = new WebClient())
                 {
-                    using (client.OpenRead("http://www.google.com"))
+                    using (client.OpenRead(string.IsNullOrWhiteSpace(AbstractService.API_URL_SETTING) ? "http://www.google.com" : AbstractService.API_URL_SETTING))
                     {
                         return true;
                     }

@@ -57,6 +57,14 @@ namespace RenlaDor.Networking
             return TargetService.REST_SHELL;
         }
 
+        /// <summary>
+        /// The REST base that the device URLs and the routing service start from.
+        /// </summary>
+        public string getRESTUrl()
+        {
+            return resolveRESTUrl(GetTargetService(), null);
+        }
+
         public override string getApiDomain() {
             return "telrato.com";
         }
