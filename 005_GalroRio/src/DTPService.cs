@@ -177,8 +177,6 @@ namespace GalroRio
             }
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
 
-            myServiceHost = new ServiceHost(typeof(DTPService));
-            myServiceHost.Open();
 
             // Runs on a task so OnStart returns without waiting for the review and polling.
             new Task(() =>

@@ -16,12 +16,25 @@ namespace DalmeTor.Controllers
         /// </summary>
         private static ServiceHandler _instance;
         
-        public const string SERVICE_NAME = "Telrato Porthole Service";
+        public const string SERVICE_NAME = "ZendaVex";
         /// <summary>
         /// Custom code the service handles by rereading its settings. Windows accepts custom
         /// commands only in the range 128–255.
         /// </summary>
         public const int COMMAND_REVIEW_SETTINGS = 131;
+
+        /// <summary>
+        /// What getServiceStatus returns: -1 when the service is not installed, otherwise the
+        /// ServiceControllerStatus value.
+        /// </summary>
+        public const int STATUS_NOT_INSTALLED = -1;
+        public const int STATUS_STOPPED = (int)ServiceControllerStatus.Stopped;
+        public const int STATUS_START_PENDING = (int)ServiceControllerStatus.StartPending;
+        public const int STATUS_STOP_PENDING = (int)ServiceControllerStatus.StopPending;
+        public const int STATUS_RUNNING = (int)ServiceControllerStatus.Running;
+        public const int STATUS_CONTINUE_PENDING = (int)ServiceControllerStatus.ContinuePending;
+        public const int STATUS_PAUSE_PENDING = (int)ServiceControllerStatus.PausePending;
+        public const int STATUS_PAUSED = (int)ServiceControllerStatus.Paused;
         
         public static ServiceHandler Instance
         {
