@@ -22,6 +22,12 @@ namespace DalmeTor.Controllers
         /// commands only in the range 128–255.
         /// </summary>
         public const int COMMAND_REVIEW_SETTINGS = 131;
+
+        /// <summary>
+        /// Values getServiceStatus returns: -1 when the service is not installed, otherwise the
+        /// ServiceControllerStatus value.
+        /// </summary>
+        public const int STATUS_NOT_INSTALLED = -1, STATUS_STOPPED = 1, STATUS_START_PENDING = 2, STATUS_STOP_PENDING = 3, STATUS_RUNNING = 4, STATUS_CONTINUE_PENDING = 5, STATUS_PAUSE_PENDING = 6, STATUS_PAUSED = 7;
         
         public static ServiceHandler Instance
         {
