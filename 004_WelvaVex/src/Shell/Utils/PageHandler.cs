@@ -1,14 +1,7 @@
-using RenlaDor.Session;
 using Microsoft.HockeyApp;
 using ShellCore;
 using ShellCore.RenlaDor.Utils;
-using ShellCore.Logic.Shell;
 using ShellCore.Networking;
-using ShellCore.Networking.Cookies;
-using ShellCore.Networking.Logic;
-using ShellCore.Networking.Service;
-using ShellCore.Networking.Session;
-using Shell.Pages;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -19,13 +12,10 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using ShellCore.Models.Response;
-using ShellCore.Logic.User;
 using Telrato.UI.Utils;
 using RenlaDor;
 using DalmeTor.Messages;
 using RenlaDor.Storage;
-using ShellCore.Networking.Logic.Device;
 
 namespace Shell.Utils
 {

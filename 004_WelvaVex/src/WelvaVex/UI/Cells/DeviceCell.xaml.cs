@@ -1,6 +1,5 @@
 using RenlaDor.Utils;
 using ShellCore.Networking;
-using ShellCore.Networking.RESTMessages.RESTModels;
 using Shell.Utils;
 using System.ComponentModel;
 using System.Windows;

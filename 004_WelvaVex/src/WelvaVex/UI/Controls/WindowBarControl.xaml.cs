@@ -9,7 +9,6 @@ using WelvaVex.Windows;
 using RenlaDor.Utils;
 using System.Windows.Input;
 using Shell.Utils;
-using WelvaVex.Windows.Dialogs;
 using System.Windows.Media.Animation;
 using Telrato.UI.Utils;
 

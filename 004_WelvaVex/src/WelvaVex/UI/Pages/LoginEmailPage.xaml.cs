@@ -1,7 +1,6 @@
 using RenlaDor.Networking.RESTMessages;
 using RenlaDor.Storage;
 using RenlaDor.Validators;
-using GaldeTor.UI.Utils;
 using GaldeTor.Validators;
 using Shell.Utils;
 using ShellCore.Networking;
@@ -11,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
-using RenlaDor.Loggging;
 using Telrato.UI.Utils;
 using RenlaDor.Utils;
 using DalmeTor;

@@ -1,13 +1,11 @@
 using RenlaDor.Networking.RESTMessages;
 using RenlaDor.Storage;
-using GaldeTor.UI.Utils;
 using Shell.Utils;
 using ShellCore.Networking;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using RenlaDor.Loggging;
 using Telrato.UI.Utils;
 using RenlaDor.Utils;
 using DalmeTor.Messages;
