@@ -301,7 +301,7 @@ namespace Telrato.UI.Utils
         /// started here.
         /// </summary>
         public static DoubleAnimation PrepareFadeAnimation(
-            UIElement obj, double from, double to, long durationMillis, EasingFunctionBase easing)
+            UIElement obj, double from, double to, long durationMillis = 300, EasingFunctionBase easing = null)
         {
             var anim = new DoubleAnimation();
             anim.AutoReverse = false;
@@ -326,7 +326,7 @@ namespace Telrato.UI.Utils
         /// Starts the fade straight away with an ease-in-out cubic. Passing null for completed is
         /// allowed.
         /// </summary>
-        public static void ApplyFadeAnimation(UIElement obj, double from, double to, long durationMillis, EventHandler completed)
+        public static void ApplyFadeAnimation(UIElement obj, double from, double to, long durationMillis, EventHandler completed = null)
         {
             Storyboard sb = new Storyboard();
             DoubleAnimation anim = new DoubleAnimation();
@@ -352,7 +352,7 @@ namespace Telrato.UI.Utils
         /// this animation can run.
         /// </summary>
         public static ColorAnimation PrepareBackColorAnimation(
-            UIElement obj, Color from, Color to, long durationMillis, EasingFunctionBase easing)
+            UIElement obj, Color from, Color to, long durationMillis = 170, EasingFunctionBase easing = null)
         {
             var anim = new ColorAnimation();
             anim.AutoReverse = false;

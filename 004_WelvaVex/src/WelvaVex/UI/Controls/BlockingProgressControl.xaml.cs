@@ -37,7 +37,7 @@ namespace WelvaVex.UI.Controls
             fadeOutStoryboard.Begin();
         }
 
-        public void showAnimated(bool show, string text)
+        public void showAnimated(bool show, string text = null)
         {
             // The control itself is made visible even when hiding, since the inner layers must
             // stay rendered while they fade out.
