@@ -109,7 +109,7 @@ namespace WelvaVex.UI.Cells
             // Rows alternate colours by Order parity: even rows use white or light blue, odd rows
             // use grey or darker blue, so striping stays readable when rows are ticked.
             selectedColor = ViewUtils.ConvertStringToColor((_forward.Order % 2) == 0 ? "#a8d2e3" : "#97c1d2");
-            defaultColor = ViewUtils.ConvertStringToColor((_forward.Order % 2) == 0 ? "#ffffff" : "f0f0f0");
+            defaultColor = ViewUtils.ConvertStringToColor((_forward.Order % 2) == 0 ? "#ffffff" : "#f0f0f0");
             // Writing IsChecked above can raise Checked or Unchecked, which set the same value
             // back on the forward and raise OnForwardChecked again.
             mainBorder.Background = new SolidColorBrush(_forward.IsChecked ? selectedColor : defaultColor);
