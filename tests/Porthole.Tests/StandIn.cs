@@ -69,6 +69,14 @@ namespace Porthole.Tests
         /// </summary>
         public static (int code, string output) Porthole(string input, params string[] args)
         {
+            return Porthole(input, 0, args);
+        }
+
+        /// <summary>
+        /// The same, with the input typed after delay milliseconds.
+        /// </summary>
+        public static (int code, string output) Porthole(string input, int delay, params string[] args)
+        {
             string command = "mono porthole.exe " + string.Join(" ", args);
             var info = new ProcessStartInfo("script", "-qfec '" + command + "' /dev/null")
             {
@@ -78,7 +86,11 @@ namespace Porthole.Tests
                 WorkingDirectory = Bin
             };
             var process = Process.Start(info);
-            if (input != null) process.StandardInput.Write(input);
+            if (input != null)
+            {
+                Thread.Sleep(delay);
+                process.StandardInput.Write(input);
+            }
             string output = process.StandardOutput.ReadToEnd();
             if (!process.WaitForExit(60000)) process.Kill();
             return (process.ExitCode, output);
