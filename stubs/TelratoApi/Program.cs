@@ -174,7 +174,8 @@ async Task Handle(HttpContext ctx, bool needsToken, Func<Account, JsonObject, IR
     catch (System.Text.Json.JsonException) { }
 
     IResult result;
-    if (needsToken && account == null) result = Reply.Error(401, "detail", "Invalid token.");
+    // As with token authentication anywhere, a token that is sent must be valid, even where none is needed.
+    if (account == null && (needsToken || ctx.Request.Headers.ContainsKey("Authorization"))) result = Reply.Error(401, "detail", "Invalid token.");
     else if (body == null) result = Reply.Error(400, "non_field_errors", "The body is not a JSON object.");
     else lock (store.Sync) result = handler(account, body);
     await result.ExecuteAsync(ctx);

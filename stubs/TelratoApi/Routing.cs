@@ -241,8 +241,11 @@ public class Route(Session session, int port)
     /// <summary>Ends the service; output still waiting is let go and finds no socket.</summary>
     public virtual void Close() => MarkOpened();
 
-    /// <summary>Sends what from yields as ROUTE_DATA; at its end ROUTE_CLOSED when closeAtEnd.</summary>
-    protected async Task Pump(Stream from, bool closeAtEnd)
+    /// <summary>
+    /// Sends what from yields as ROUTE_DATA, a line a frame when byLine (as a device's terminal
+    /// sends it); at its end ROUTE_CLOSED when closeAtEnd.
+    /// </summary>
+    protected async Task Pump(Stream from, bool closeAtEnd, bool byLine = false)
     {
         var buffer = new byte[16 * 1024];
         await WhenOpened;
@@ -250,7 +253,16 @@ public class Route(Session session, int port)
         {
             int count;
             while ((count = await from.ReadAsync(buffer)) > 0)
-                await Session.Send(M2MCode.RouteData, Port, buffer.AsMemory(0, count));
+            {
+                int start = 0;
+                for (int i = 0; byLine && i < count - 1; i++)
+                {
+                    if (buffer[i] != (byte)'\n') continue;
+                    await Session.Send(M2MCode.RouteData, Port, buffer.AsMemory(start, i + 1 - start));
+                    start = i + 1;
+                }
+                await Session.Send(M2MCode.RouteData, Port, buffer.AsMemory(start, count - start));
+            }
         }
         catch (Exception e) when (e is IOException or ObjectDisposedException or SocketException) { }
         if (closeAtEnd)
@@ -341,7 +353,7 @@ public sealed class TerminalRoute(Session session, int port) : Route(session, po
 
     async Task Run()
     {
-        await Pump(process.StandardOutput.BaseStream, true);
+        await Pump(process.StandardOutput.BaseStream, true, true);
         await process.WaitForExitAsync();
         try { Directory.Delete(home, true); } catch (IOException) { }
     }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using RenlaDor.Networking;
-using RenlaDor.Networking.RESTMessages;
+using RenlaDor.Networking.Messages.RESTMessages;
 using Xunit;
 
 namespace Porthole.Tests

@@ -31,7 +31,7 @@ namespace Porthole.Tests
             var buffer = new CircularBuffer<byte>(6);
             byte dropped = 0;
             foreach (byte b in Encoding.ASCII.GetBytes("$ exit\r\n")) dropped = buffer.Enqueue(b);
-            Assert.Equal((byte)'e', dropped);
+            Assert.Equal((byte)' ', dropped);
             Assert.Equal("exit\r\n", Encoding.ASCII.GetString(buffer.ToArray()));
             Assert.Equal((byte)'e', buffer.Dequeue());
             buffer.Insert(0, (byte)'>');
