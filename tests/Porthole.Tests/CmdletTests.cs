@@ -7,47 +7,48 @@ using Xunit;
 namespace Porthole.Tests
 {
     /// <summary>
-    /// Where pwsh and the stand-in server are: PWSH or the dotnet tool folder, TELRATO_API_URL or
-    /// the stand-in's usual address.
-    /// </summary>
-    static class CmdletSetup
-    {
-        public static string Pwsh => Environment.GetEnvironmentVariable("PWSH")
-            ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".dotnet", "tools", "pwsh");
-
-        public static string ApiUrl => Environment.GetEnvironmentVariable("TELRATO_API_URL") ?? "http://127.0.0.1:8765/";
-    }
-
-    /// <summary>
     /// Each test runs pwsh as a user would: imports the built module and runs cmdlets against the
     /// stand-in server. They share the one settings file, so each first sets the user it needs.
     /// </summary>
     [Collection("settings")]
     public class CmdletTests
     {
-        const string Alice = "Update-PortholeToken -Token alice-token-0001 | Out-Null; ";
         const string NoUser = "There is no logged in user. Aborting.";
 
-        static readonly string Module = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-            "../../../../../002_portholeCmdlet/bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48/portholeCmdlet.dll"));
+        /// <summary>
+        /// PWSH, or where the README installs it.
+        /// </summary>
+        static readonly string Pwsh = Environment.GetEnvironmentVariable("PWSH") ?? Path.Combine(StandIn.Root, ".tools/pwsh");
+
+        static readonly string Module = Path.Combine(StandIn.Root, "002_portholeCmdlet/bin",
+            new DirectoryInfo(StandIn.Bin).Parent.Name, "net48/portholeCmdlet.dll");
+
+        readonly string url;
+        readonly string local = GalroRio.Forwarding.RoutingServer.FreeTcpPort().ToString();
+
+        public CmdletTests(StandIn standIn)
+        {
+            url = standIn.Url;
+            StandIn.SignIn("alice-token-0001");
+        }
 
         /// <summary>
         /// Runs script after Import-Module; with terminal, in a pseudo-terminal (script(1)), for
         /// cmdlets that read keys. Returns standard output and standard error.
         /// </summary>
-        static (string Out, string Err) Run(string script, string input = "", bool terminal = false)
+        (string Out, string Err) Run(string script, string input = "", bool terminal = false)
         {
             string command = "Import-Module '" + Module + "'; " + script;
             // The shell that script(1) starts takes pwsh and the command from the environment, so
             // neither needs quoting for it.
             var start = terminal
                 ? new ProcessStartInfo("script", "-qfec \"exec \\\"$PWSH\\\" -NoProfile -NonInteractive -Command \\\"$PWSH_COMMAND\\\"\" /dev/null")
-                : new ProcessStartInfo(CmdletSetup.Pwsh, "-NoProfile -NonInteractive -Command \"" + command + "\"");
-            start.EnvironmentVariables["PWSH"] = CmdletSetup.Pwsh;
+                : new ProcessStartInfo(Pwsh, "-NoProfile -NonInteractive -Command \"" + command + "\"");
+            start.EnvironmentVariables["PWSH"] = Pwsh;
             start.EnvironmentVariables["PWSH_COMMAND"] = command;
             start.UseShellExecute = false;
             start.RedirectStandardInput = start.RedirectStandardOutput = start.RedirectStandardError = true;
-            start.EnvironmentVariables["TELRATO_API_URL"] = CmdletSetup.ApiUrl;
+            start.EnvironmentVariables["TELRATO_API_URL"] = url;
             start.EnvironmentVariables["NO_COLOR"] = "1";
             using (var p = Process.Start(start))
             {
@@ -84,14 +85,16 @@ namespace Porthole.Tests
         [Fact]
         public void GetProfile()
         {
-            var r = Run(Alice + "Get-PortholeProfile | % { 'P:' + $_.Name + '|' + $_.Email }");
+            var r = Run("Get-PortholeProfile | % { 'P:' + $_.Name + '|' + $_.Email }");
             Assert.Contains("P:Alice Example|alice@example.com", r.Out);
         }
 
         [Fact]
         public void UnregisterAfterConfirmation()
         {
-            var r = Run(Alice + "'U:' + (Unregister-Porthole); Get-PortholeProfile", "y\n");
+            // Logging out ends the token, so a fresh one from a login.
+            StandIn.Porthole("carol@example.com\ncarol-pass\r", "account:login");
+            var r = Run("'U:' + (Unregister-Porthole); Get-PortholeProfile", "y\n");
             Assert.Contains("U:True", r.Out);
             Assert.Contains(NoUser, r.Err);
         }
@@ -99,7 +102,7 @@ namespace Porthole.Tests
         [Fact]
         public void GetDevicesOnePerDevice()
         {
-            var r = Run(Alice + "Get-PortholeDevices | % { 'D:' + $_.DeviceId + '|' + $_.DeviceName + '|' + $_.DeviceStatus }");
+            var r = Run("Get-PortholeDevices | % { 'D:' + $_.DeviceId + '|' + $_.DeviceName + '|' + $_.DeviceStatus }");
             Assert.Contains("D:PI-0001|Kitchen Pi|Online", r.Out);
             Assert.Contains("D:PI-0002|Garage Pi|Offline", r.Out);
             Assert.Contains("D:PI-0003|", r.Out);
@@ -108,7 +111,7 @@ namespace Porthole.Tests
         [Fact]
         public void GetDeviceStatusOfOneAndOfUnknown()
         {
-            var r = Run(Alice + "Get-PortholeDeviceStatus -Device PI-0002 | % { 'S:' + $_.DeviceId + '|' + $_.DeviceStatus }; "
+            var r = Run("Get-PortholeDeviceStatus -Device PI-0002 | % { 'S:' + $_.DeviceId + '|' + $_.DeviceStatus }; "
                 + "Get-PortholeDeviceStatus -Device NO-SUCH");
             Assert.Contains("S:PI-0002|Offline", r.Out);
             Assert.DoesNotContain("S:PI-0001", r.Out);
@@ -118,7 +121,7 @@ namespace Porthole.Tests
         [Fact]
         public void RestartDevice()
         {
-            var r = Run(Alice + "'R:' + (Restart-PortholeDevice -Device PI-0001); 'X:' + (Restart-PortholeDevice -Device NO-SUCH)");
+            var r = Run("'R:' + (Restart-PortholeDevice -Device PI-0003); 'X:' + (Restart-PortholeDevice -Device NO-SUCH)");
             Assert.Contains("R:True", r.Out);
             Assert.Contains("X:False", r.Out);
         }
@@ -126,25 +129,25 @@ namespace Porthole.Tests
         [Fact]
         public void AddForward()
         {
-            var r = Run(Alice + "Add-PortholeForward -LocalPort 18022 -Device PI-0001 -RemotePort 22 -IsLocalOnly $false "
+            var r = Run("Add-PortholeForward -LocalPort " + local + " -Device PI-0001 -RemotePort 22 -IsLocalOnly $false "
                 + "| % { 'F:' + $_.DeviceId + '|' + $_.LocalPort + '|' + $_.RemotePort + '|' + $_.IsLocalOnly }");
-            Assert.Contains("F:PI-0001|18022|22|False", r.Out);
+            Assert.Contains("F:PI-0001|" + local + "|22|False", r.Out);
         }
 
         [Fact]
         public void GetForwards()
         {
-            var r = Run(Alice + "Add-PortholeForward -LocalPort 18022 -Device PI-0001 -RemotePort 22 | Out-Null; "
+            var r = Run("Add-PortholeForward -LocalPort " + local + " -Device PI-0001 -RemotePort 22 | Out-Null; "
                 + "Get-PortholeForwards | % { 'F:' + $_.DeviceName + '|' + $_.LocalPort + '|' + $_.IsLocalOnly }");
-            Assert.Contains("F:Kitchen Pi|18022|True", r.Out);
+            Assert.Contains("F:Kitchen Pi|" + local + "|True", r.Out);
         }
 
         [Fact]
         public void RemoveForward()
         {
-            var r = Run(Alice + "Add-PortholeForward -LocalPort 18022 -Device PI-0001 -RemotePort 22 | Out-Null; "
-                + "'N:' + (Remove-PortholeForward -LocalPort 18022).RemovedForwardsCount; "
-                + "Remove-PortholeForward -LocalPort 18022 -ErrorVariable e; 'E:' + $e[0].CategoryInfo.Category");
+            var r = Run("Add-PortholeForward -LocalPort " + local + " -Device PI-0001 -RemotePort 22 | Out-Null; "
+                + "'N:' + (Remove-PortholeForward -LocalPort " + local + ").RemovedForwardsCount; "
+                + "Remove-PortholeForward -LocalPort " + local + " -ErrorVariable e; 'E:' + $e[0].CategoryInfo.Category");
             Assert.Contains("N:1", r.Out);
             Assert.Contains("E:ObjectNotFound", r.Out);
         }
@@ -152,10 +155,10 @@ namespace Porthole.Tests
         [Fact]
         public void EachCmdletNeedsALoggedInUser()
         {
-            File.Delete(Path.Combine(RenlaDor.Storage.SecureStorage.Folder, "settings.json"));
+            StandIn.SignIn(null);
             var r = Run("Get-PortholeProfile; Unregister-Porthole; Get-PortholeDevices; Get-PortholeDeviceStatus; "
                 + "Restart-PortholeDevice -Device PI-0001; Get-PortholeForwards; "
-                + "Add-PortholeForward -LocalPort 18022 -Device PI-0001 -RemotePort 22; Remove-PortholeForward -LocalPort 18022");
+                + "Add-PortholeForward -LocalPort " + local + " -Device PI-0001 -RemotePort 22; Remove-PortholeForward -LocalPort " + local);
             Assert.Equal(8, Regex.Matches(r.Err, Regex.Escape(NoUser)).Count);
         }
     }
