@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
+using RenlaDor.ShellCore.Networking;
 using RenlaDor.Networking;
 using RenlaDor.Networking.Messages.RESTMessages;
 using Xunit;
@@ -83,8 +85,15 @@ namespace Porthole.Tests
         public void FilesAndReleases()
         {
             StandIn.SignIn("alice-token-0001");
-            var file = service.getFile(service.getRESTUrl() + "devices/PI-0001/ports/", "/etc/hostname", "no-such-identity").Result;
-            Assert.Equal(400, file.getError().getCode());
+            var routing = new ShellRoutingHandler("PI-0001");
+            var identity = new TaskCompletionSource<string>();
+            routing.OnConnected += (sender, e) => routing.GetIdentifierForDevice();
+            routing.OnIdentityRetrieved += (sender, id) => identity.SetResult(id);
+            routing.Open();
+            var file = service.getFile(service.getRESTUrl() + "devices/PI-0001/ports/", "/etc/hostname", identity.Task.Result).Result;
+            routing.Close();
+            Assert.Equal("remote-file", file.getExpectedResponse().Service);
+            Assert.True(file.getExpectedResponse().Port.HasValue);
 
             List<GitRelease> releases = service.getReleases(service.getRESTUrl() + "releases/").Result.getExpectedResponse();
             Assert.NotEmpty(releases);

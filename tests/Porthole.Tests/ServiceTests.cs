@@ -42,6 +42,10 @@ namespace Porthole.Tests
             device.Stop();
             StandIn.Porthole(null, "forwards:delete", localOnly);
             StandIn.Porthole(null, "forwards:delete", global);
+            using (Service())
+            {
+                Assert.False(Listening(localOnly));
+            }
         }
 
         [Fact]
