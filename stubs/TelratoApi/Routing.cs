@@ -248,20 +248,32 @@ public class Route(Session session, int port)
     protected async Task Pump(Stream from, bool closeAtEnd, bool byLine = false)
     {
         var buffer = new byte[16 * 1024];
+        var burst = new MemoryStream();
         await WhenOpened;
         try
         {
+            var read = from.ReadAsync(buffer).AsTask();
             int count;
-            while ((count = await from.ReadAsync(buffer)) > 0)
+            while ((count = await read) > 0)
             {
+                burst.Write(buffer, 0, count);
+                read = from.ReadAsync(buffer).AsTask();
+                // A device's terminal is reached over a network, where what its shell writes in
+                // quick succession travels together: output is held until the shell has been
+                // quiet for 50 ms (or 16 KiB have gathered), so that an echoed line and its line
+                // end are not sent apart, as a single read on loopback can leave them.
+                if (byLine && burst.Length < buffer.Length && await Task.WhenAny(read, Task.Delay(50)) == read && await read > 0)
+                    continue;
+                var data = burst.ToArray();
+                burst.SetLength(0);
                 int start = 0;
-                for (int i = 0; byLine && i < count - 1; i++)
+                for (int i = 0; byLine && i < data.Length - 1; i++)
                 {
-                    if (buffer[i] != (byte)'\n') continue;
-                    await Session.Send(M2MCode.RouteData, Port, buffer.AsMemory(start, i + 1 - start));
+                    if (data[i] != (byte)'\n') continue;
+                    await Session.Send(M2MCode.RouteData, Port, data.AsMemory(start, i + 1 - start));
                     start = i + 1;
                 }
-                await Session.Send(M2MCode.RouteData, Port, buffer.AsMemory(start, count - start));
+                await Session.Send(M2MCode.RouteData, Port, data.AsMemory(start));
             }
         }
         catch (Exception e) when (e is IOException or ObjectDisposedException or SocketException) { }
@@ -325,6 +337,7 @@ public sealed class TerminalRoute(Session session, int port) : Route(session, po
     const string Prompt = "user@device:~$ ";
     Process process;
     string home;
+    Task writing = Task.CompletedTask;
 
     public override void Start()
     {
@@ -358,10 +371,22 @@ public sealed class TerminalRoute(Session session, int port) : Route(session, po
         try { Directory.Delete(home, true); } catch (IOException) { }
     }
 
-    public override async Task Input(ReadOnlyMemory<byte> data)
+    /// <summary>
+    /// Input reaches the shell 100 ms after it arrives, in order, as it reaches a device across a
+    /// network: a command sent on the echo of the one before finds the shell back at its prompt,
+    /// where on loopback it could come while that one still runs and be echoed early as typeahead.
+    /// </summary>
+    public override Task Input(ReadOnlyMemory<byte> data)
     {
-        if (process == null)
-            return;
+        if (process != null)
+            writing = Write(writing, Task.Delay(100), data);
+        return Task.CompletedTask;
+    }
+
+    async Task Write(Task before, Task due, ReadOnlyMemory<byte> data)
+    {
+        await before;
+        await due;
         try
         {
             await process.StandardInput.BaseStream.WriteAsync(data);
