@@ -36,6 +36,12 @@ namespace DalmeTor.Controllers
         public const int STATUS_PAUSE_PENDING = (int)ServiceControllerStatus.PausePending;
         public const int STATUS_PAUSED = (int)ServiceControllerStatus.Paused;
         
+        /// <summary>
+        /// The update that commandServiceUpdate started last, or null. The command line waits for
+        /// it before the process ends.
+        /// </summary>
+        public Task LastUpdate { get; private set; }
+
         public static ServiceHandler Instance
         {
             get
@@ -62,7 +68,7 @@ namespace DalmeTor.Controllers
         public void commandServiceUpdate()
         {
             // Runs on the thread pool so the caller does not block. Failures are only written to
-            // debug output, and the caller is never told.
+            // debug output, and the caller is never told. The task is kept in LastUpdate.
             Task setserviceTask = new Task(new System.Action(() =>
             {
                 // Starts the service if it is stopped before sending the command. The returned
@@ -85,6 +91,7 @@ namespace DalmeTor.Controllers
             }));
 
             setserviceTask.Start();
+            LastUpdate = setserviceTask;
 
         }
 
