@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Net;
+using System.Text;
 using System.Threading.Tasks;
 using RenlaDor.ShellCore.Networking;
 using RenlaDor.Networking;
@@ -33,6 +35,33 @@ namespace Porthole.Tests
             Assert.Equal("", wrongPassword.getError().getMessage());
             var allFields = service.Connect("alice@example.com", "x", false).Result;
             Assert.Equal("Unable to log in with provided credentials.", allFields.getError().getMessage());
+        }
+
+        [Fact]
+        public void FailuresKeepAnErrorWhateverTheBody()
+        {
+            string url = "http://127.0.0.1:" + GalroRio.Forwarding.RoutingServer.FreeTcpPort() + "/";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            var served = Task.Run(() =>
+            {
+                foreach (string body in new[] { "{\"detail\": \"Not a device of yours.\"}", "<html>Forbidden</html>" })
+                {
+                    var context = listener.GetContext();
+                    context.Response.StatusCode = 403;
+                    byte[] data = Encoding.UTF8.GetBytes(body);
+                    context.Response.OutputStream.Write(data, 0, data.Length);
+                    context.Response.Close();
+                }
+            });
+            var singleValue = service.getWormholeEnabled(url).Result;
+            var notJson = service.getWormholeEnabled(url).Result;
+            served.Wait();
+            listener.Stop();
+            Assert.Equal("Not a device of yours.", singleValue.getError().getMessage());
+            Assert.False(notJson.ok());
+            Assert.Equal(403, notJson.getError().getCode());
         }
 
         [Fact]

@@ -194,14 +194,14 @@ namespace RenlaDor
 
         /// <summary>
         /// Returns null on a non-success status; a failure in GetAsync itself is outside the try
-        /// and propagates.
+        /// and propagates. The client and the response are disposed on return.
         /// </summary>
         public async Task<string> getStringContentForUrl(string url)
         {
             string content = null;
 
-            var httpClient = new HttpClient();
-            var response = await httpClient.GetAsync(url);
+            using var httpClient = new HttpClient();
+            using var response = await httpClient.GetAsync(url);
             try
             {
                 // Throw if not success
@@ -301,6 +301,8 @@ namespace RenlaDor
             {
                 // A transport failure is reported as status 500, not as a network error.
                 Debug.WriteLine(e);
+                if (wantRootAnswer)
+                    currentClient.Dispose();
                 // Handle Web Request Exception
                 result.setError(new WsHTTPError(500, "Unknown error"));
                 return result;
@@ -331,8 +333,16 @@ namespace RenlaDor
                     Dictionary<string, List<string>> errors = null;
                     try
                     {
-                        // if the error is a list
-                        object stub = AbstractNetworkMessage.FromJsonString<Dictionary<string, List<string>>>(responseJson);
+                        // if the error is a list; otherwise its fields hold single values
+                        object stub;
+                        try
+                        {
+                            stub = AbstractNetworkMessage.FromJsonString<Dictionary<string, List<string>>>(responseJson);
+                        }
+                        catch (Newtonsoft.Json.JsonException)
+                        {
+                            stub = AbstractNetworkMessage.FromJsonString<Dictionary<string, object>>(responseJson);
+                        }
 
                         if (stub is Dictionary<string, List<string>>)
                         {
@@ -394,12 +404,8 @@ namespace RenlaDor
 
                         result.getError().setMessage(sb.ToString());
                     }
-                    else
-                    {
-                        // If the body is not that error shape, the error is cleared, so
-                        // result.ok() can become true on a failed status.
-                        result.setError(null);
-                    }
+                    // If the body is not that error shape, the HTTP status and reason phrase stay
+                    // the error.
 
                 }
 

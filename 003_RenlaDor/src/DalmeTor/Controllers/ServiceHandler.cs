@@ -77,7 +77,7 @@ namespace DalmeTor.Controllers
                 try
                 {
                     var serviceTimeout = new TimeSpan(0, 0, 10);
-                    ServiceController sc = new ServiceController(SERVICE_NAME);
+                    using ServiceController sc = new ServiceController(SERVICE_NAME);
                     // Throws if the service is not running or is missing. The catch below logs it.
                     sc.ExecuteCommand(COMMAND_REVIEW_SETTINGS);
                     // Waits at most 10 seconds. A timeout throws and is logged like any other
@@ -105,7 +105,7 @@ namespace DalmeTor.Controllers
             // Matches the exact, case-sensitive ServiceName, not the display name.
             if (ServiceController.GetServices().Any(serviceController => serviceController.ServiceName.Equals(SERVICE_NAME)))
             {
-                ServiceController sc = new ServiceController();
+                using ServiceController sc = new ServiceController();
                 sc.ServiceName = SERVICE_NAME;
                 // Status values start at 1 (Stopped), so they cannot collide with -1.
                 return (int) sc.Status;
@@ -122,7 +122,7 @@ namespace DalmeTor.Controllers
         {
             if (ServiceController.GetServices().Any(serviceController => serviceController.ServiceName.Equals(SERVICE_NAME)))
             {
-                ServiceController sc = new ServiceController();
+                using ServiceController sc = new ServiceController();
                 sc.ServiceName = SERVICE_NAME;
                 Debug.WriteLine("The {0} service status is currently set to {1}", new object[] { SERVICE_NAME, sc.Status.ToString() });
 
@@ -131,27 +131,28 @@ namespace DalmeTor.Controllers
                 if (sc.Status == ServiceControllerStatus.Stopped)
                 {
                     // Start the service if the current status is stopped.
-                    Debug.WriteLine("Starting the {0} service ...", SERVICE_NAME);
+                    Debug.WriteLine("Starting the {0} service ...", new object[] { SERVICE_NAME });
                     try
                     {
                         // Start the service, and wait until its status is "Running".
                         sc.Start();
-                        // Has no timeout, so this blocks until the service reaches Running.
-                        sc.WaitForStatus(ServiceControllerStatus.Running);
+                        // Waits at most 10 seconds; a service that fails and stops again ends the
+                        // wait with a timeout.
+                        sc.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 0, 10));
 
                         // Display the current service status.
                         Debug.WriteLine("The {0} service status is now set to {1}.", new object[] { SERVICE_NAME, sc.Status.ToString() });
                     }
-                    catch (InvalidOperationException ex)
+                    catch (Exception ex) when (ex is InvalidOperationException || ex is System.ServiceProcess.TimeoutException)
                     {
-                        // Only InvalidOperationException becomes a message. Other exceptions
-                        // propagate to the caller.
-                        Debug.WriteLine("Could not start the {0} service.", SERVICE_NAME);
+                        // A failed start or a start that times out becomes a message. Other
+                        // exceptions propagate to the caller.
+                        Debug.WriteLine("Could not start the {0} service.", new object[] { SERVICE_NAME });
                         Debug.WriteLine(ex.Message);
                         return  "Could not start the service " + SERVICE_NAME + "\r\n\r\n" + ex.Message;
                     }
                 }else{
-                    Debug.WriteLine("Service {0} already running.", SERVICE_NAME);
+                    Debug.WriteLine("Service {0} already running.", new object[] { SERVICE_NAME });
                 }
             }else{
                 return "Please install the " + SERVICE_NAME;

@@ -39,12 +39,10 @@ namespace GaldeTor.Validators
 
         public override bool validate(string content)
         {
-            var valid = true;
-
             long current = 0;
-            // If parsing fails, current stays 0, so "abc" or an overflowing value is judged as 0:
-            // it passes with min 0, max 10 and fails with min 1.
-            long.TryParse(content, out current);
+            // Text that does not parse as a long, such as "abc" or an overflowing value, is
+            // invalid whatever the bounds.
+            var valid = long.TryParse(content, out current);
 
 
             if (maxValue != null && current > maxValue)

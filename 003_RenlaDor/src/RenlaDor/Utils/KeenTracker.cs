@@ -265,7 +265,7 @@ namespace RenlaDor.Utils
                             string json = AbstractMessage.Serialize(dict);
                             System.Diagnostics.Debug.WriteLine("TRACKING event: " + eventName + "\r\n" + json);
                             client.AddEvent(eventName, dict);
-                            if (!doNotSendYet) client.SendCachedEventsAsync();
+                            if (!doNotSendYet) client.SendCachedEventsAsync().GetAwaiter().GetResult();
                         } catch (Exception e)
                         {
                             Debug.WriteLine(e.Message);
