@@ -58,7 +58,8 @@ namespace porthole.Handlers
             {
                 Console.WriteLine("Are you sure you want to log out? [yes/no] [y/n]");
                 string response = Console.ReadLine();
-                if (response.ToLower().Equals("yes") || response.ToLower().Equals("y"))
+                // A null answer (end of input) counts as a cancel.
+                if (response != null && (response.ToLower().Equals("yes") || response.ToLower().Equals("y")))
                 {
                     Console.WriteLine("Logging out...");
                     // The remote logout is awaited before local settings are replaced, so if the

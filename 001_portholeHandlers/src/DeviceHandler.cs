@@ -181,16 +181,27 @@ namespace porthole.Handlers
 			{
 				while (!shouldEndSession)
 				{
-					// Each key is sent as a single byte from its char, so characters above 255 are
-					// truncated.
+					// Each key is sent as the UTF-8 bytes of its char.
 					var info = Console.ReadKey(true);
-					shellHandler.DispatchCommand(new ShellCommand(currentDeviceConnection, M2MCode.REQUEST_SEND, new byte[] { (byte)info.KeyChar }));
+					shellHandler.DispatchCommand(new ShellCommand(currentDeviceConnection, M2MCode.REQUEST_SEND, Encoding.UTF8.GetBytes(new[] { info.KeyChar })));
 				}
+			}
+			catch (ThreadAbortException)
+			{
+				// The session was ended from another thread, which aborts this read; the errors
+				// are still returned.
+				Thread.ResetAbort();
 			}
 			catch (Exception e)
 			{
 				Debug.WriteLine(e);
+				if (this.isCmdlet)
+				{
+					this.Errors.Add(new System.Management.Automation.ErrorRecord(e, ERROR_ID_CONNECTION_ERROR, ErrorCategory.ConnectionError, null));
+				}
 			}
+			sessionConnectionTimer.Dispose();
+			sizeCheckTimer?.Dispose();
 			return this.Errors;
 		}
 
@@ -331,6 +342,23 @@ namespace porthole.Handlers
 			else this.commandModeSet = false;
 		}
 
+		/// <summary>
+		/// Releases the cmdlet's pending ReadKey as onTimeout does, when the session ends another
+		/// way.
+		/// </summary>
+		private void releaseSessionRead()
+		{
+			ThreadPool.QueueUserWorkItem((object o) => {
+				var windowHandle = Process.GetCurrentProcess().MainWindowHandle;
+				PostMessage(windowHandle, WM_KEYDOWN, VK_RETURN, 0);
+				if (TerminalSessionThread != null)
+				{
+					TerminalSessionThread.Abort();
+					TerminalSessionThread = null;
+				}
+			});
+		}
+
 		private void printConsoleNotSupported()
 		{
 			if (this.isCmdlet) {
@@ -372,7 +400,7 @@ namespace porthole.Handlers
 #pragma warning disable IDE0060 // Remove unused parameter
 		/// <summary>
 		/// Called when the connection ends, including a normal close; the standalone tool exits
-		/// with 1226.
+		/// with 1226, the cmdlet's pending read is released.
 		/// </summary>
 		private void ShellHandler_OnClosed(object sender, EventArgs e)
 		{
@@ -382,6 +410,10 @@ namespace porthole.Handlers
 			{
 				Console.WriteLine("Connection closed");
 				Environment.Exit(1226);
+			}
+			else
+			{
+				releaseSessionRead();
 			}
 		}
 
@@ -397,6 +429,7 @@ namespace porthole.Handlers
 			else
 			{
 				this.Errors.Add(new System.Management.Automation.ErrorRecord(new System.Runtime.InteropServices.ExternalException($"Connection error: {e}"), "WSConnectionError", ErrorCategory.ConnectionError, null));
+				releaseSessionRead();
 			}
 		}
 #pragma warning restore IDE0060 // Remove unused parameter
@@ -429,12 +462,11 @@ namespace porthole.Handlers
 					RESTPortsResponse deviceConnectionInfo = response.getExpectedResponse();
 					if (deviceConnectionInfo != null)
 					{
-						// If the response body is null, the connection is not replaced, but the
-						// next line still reads its Port and throws, which lands in the catch
-						// below.
+						// If the response body is null, neither the connection nor the routing
+						// port is replaced.
 						currentDeviceConnection = new DeviceConnection(identity, deviceConnectionInfo.Port);
+						shellHandler.RoutingPort = deviceConnectionInfo.Port;
 					}
-					shellHandler.RoutingPort = deviceConnectionInfo.Port;
 				}
 				// ERROR HANDLING
 				else
@@ -452,7 +484,10 @@ namespace porthole.Handlers
 					}
 					else
 					{
+						shouldEndSession = true;
+						goBackToDefaultMode();
 						this.Errors.Add(new System.Management.Automation.ErrorRecord(new System.Runtime.InteropServices.ExternalException("Connection error: " + (response.getError() != null ? response.getError().getMessage() : "no data")), ERROR_ID_CONNECTION_ERROR, ErrorCategory.ConnectionError, null));
+						releaseSessionRead();
 					}
 				}
 			}
@@ -468,7 +503,10 @@ namespace porthole.Handlers
 				}
 				else
 				{
+					shouldEndSession = true;
+					goBackToDefaultMode();
 					this.Errors.Add(new System.Management.Automation.ErrorRecord(new System.InvalidOperationException("Connection error", exc), ERROR_ID_CONNECTION_ERROR, ErrorCategory.ConnectionError, null));
+					releaseSessionRead();
 				}
 			}
 		}

@@ -171,11 +171,9 @@ namespace porthole.Handlers
                             {
                                 try
                                 {
-                                    // If remotePort does not parse as a long, the exception is
-                                    // swallowed and cantAssign stays false, so the forward is
-                                    // still added.
-                                    long remotePortInt = long.Parse(remotePort);
-                                    if (!user.ForwardingPorts.Contains(remotePortInt))
+                                    // A remotePort that does not parse as a long is not in the
+                                    // list either, so it is refused the same way.
+                                    if (!long.TryParse(remotePort, out long remotePortInt) || !user.ForwardingPorts.Contains(remotePortInt))
                                     {
                                         cantAssign = true;
                                         Console.WriteLine("You\'re not allowed to assign  remote port " + remotePort + ".\n");
@@ -185,8 +183,8 @@ namespace porthole.Handlers
                             }
                         }
                         
-                        // When cantAssign is true, nothing is saved and no error record is added,
-                        // so the cmdlet caller gets an empty list and AddForwardResult is not set.
+                        // When cantAssign is true, nothing is saved and AddForwardResult is not
+                        // set; the cmdlet caller gets a PermissionDenied error record.
                         if (!cantAssign)
                         {
                             DevicePortAssociation toAdd = new DevicePortAssociation();
@@ -212,6 +210,10 @@ namespace porthole.Handlers
                                 AddForwardResult = toAdd;
                             }
                         }
+                        else if (isCmdlet)
+                        {
+                            Errors.Add(new ErrorRecord(new UnauthorizedAccessException("You're not allowed to assign remote port " + remotePort + "."), "PortNotAllowed", ErrorCategory.PermissionDenied, null));
+                        }
 
                     }
                     else
@@ -225,7 +227,7 @@ namespace porthole.Handlers
                         {
                             Errors.Add(new ErrorRecord(
                                 new ArgumentException("Specified device with ID " + deviceId + " doesn't exist."),
-                                "NoSuchDevice", ErrorCategory.ResourceBusy, null));
+                                "NoSuchDevice", ErrorCategory.ObjectNotFound, null));
                         }
                         return Errors;
                     }

@@ -204,6 +204,7 @@ namespace porthole.Handlers
                              else
                              {
                                 Console.WriteLine("You need to provide [local port] [device ID] [remote port] [local/global].");
+                                System.Environment.Exit(10022);
                              }
                         } else
                         {
