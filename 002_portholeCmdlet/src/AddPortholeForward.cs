@@ -10,16 +10,16 @@ namespace portholeCmdlet
         [Parameter(Position = 0, ValueFromPipelineByPropertyName = true, Mandatory = true)]
         public int LocalPort { get; set; }
 
-        [Parameter(Position = 0, ValueFromPipelineByPropertyName = true, Mandatory = true)]
+        [Parameter(Position = 1, ValueFromPipelineByPropertyName = true, Mandatory = true)]
         public string Device { get; set; }
 
-        [Parameter(Position = 0, ValueFromPipelineByPropertyName = true, Mandatory = true)]
+        [Parameter(Position = 2, ValueFromPipelineByPropertyName = true, Mandatory = true)]
         public int RemotePort { get; set; }
 
         /// <summary>
         /// Defaults to true, so a forward stays local-only unless the caller passes false.
         /// </summary>
-        [Parameter(Position = 0, ValueFromPipelineByPropertyName = true)]
+        [Parameter(Position = 3, ValueFromPipelineByPropertyName = true)]
         public bool IsLocalOnly { get; set; } = true;
 
         protected override void ProcessRecord()

@@ -37,6 +37,7 @@ namespace portholeCmdlet
             } catch (System.Exception ex)
             {
                 Debug.WriteLine(ex);
+                WriteError(new ErrorRecord(ex, "ConnectionError", ErrorCategory.ConnectionError, null));
             }
        
         }

@@ -19,8 +19,7 @@ namespace portholeCmdlet
             if (!CommandProcessor.Instance(this).checkUser()) return;
 
             var forwardsHandler = CommandProcessor.Instance(this).ForwardHandler;
-            // The returned value is not awaited, and ForwardsResult is read straight after the
-            // call.
+            // displayForwardList is synchronous, so ForwardsResult is set when it returns.
             forwardsHandler.displayForwardList();
             if (forwardsHandler.ForwardsResult != null)
             {

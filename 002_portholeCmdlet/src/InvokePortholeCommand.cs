@@ -11,10 +11,7 @@ namespace portholeCmdlet
         [Parameter(Position = 0, ValueFromPipelineByPropertyName = true, Mandatory = true)]
         public string Device { get; set; }
 
-        /// <summary>
-        /// This shares Position 0 with Device.
-        /// </summary>
-        [Parameter(Position = 0, ValueFromPipelineByPropertyName = true, Mandatory = true)]
+        [Parameter(Position = 1, ValueFromPipelineByPropertyName = true, Mandatory = true)]
         public string Command { get; set; }
 
         protected override void ProcessRecord()

@@ -12,12 +12,12 @@ namespace portholeCmdlet
         public string Device { get; set; }
 
         /// <summary>
-        /// Runs once in BeginProcessing; piped Device values after binding do not start more
-        /// sessions.
+        /// Runs in ProcessRecord, where a Device bound from the pipeline is set; each piped
+        /// object starts its own session.
         /// </summary>
-        protected override void BeginProcessing()
+        protected override void ProcessRecord()
         {
-            base.BeginProcessing();
+            base.ProcessRecord();
 
             if (!CommandProcessor.Instance(this).checkUser()) return;
 

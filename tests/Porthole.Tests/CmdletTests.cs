@@ -132,6 +132,19 @@ namespace Porthole.Tests
             var r = Run("Add-PortholeForward -LocalPort " + local + " -Device PI-0001 -RemotePort 22 -IsLocalOnly $false "
                 + "| % { 'F:' + $_.DeviceId + '|' + $_.LocalPort + '|' + $_.RemotePort + '|' + $_.IsLocalOnly }");
             Assert.Contains("F:PI-0001|" + local + "|22|False", r.Out);
+
+            var positional = Run("Remove-PortholeForward -LocalPort " + local + " | Out-Null; Add-PortholeForward " + local + " PI-0001 22 | % { 'F:' + $_.LocalPort }; "
+                + "Add-PortholeForward " + GalroRio.Forwarding.RoutingServer.FreeTcpPort() + " NO-SUCH 22 -ErrorVariable e; 'E:' + $e[0].CategoryInfo.Category");
+            Assert.Contains("F:" + local, positional.Out);
+            Assert.Contains("E:ObjectNotFound", positional.Out);
+        }
+
+        [Fact]
+        public void AddForwardToARemotePortNotAllowed()
+        {
+            StandIn.SignIn("carol-token-0001");
+            var r = Run("Add-PortholeForward -LocalPort " + local + " -Device PI-0201 -RemotePort 22 -ErrorVariable e; 'E:' + $e[0].CategoryInfo.Category");
+            Assert.Contains("E:PermissionDenied", r.Out);
         }
 
         [Fact]
