@@ -61,16 +61,15 @@ namespace WelvaVex
             splash.Show();
             AnimationUtils.ApplyFadeAnimation(splash, 0, 0.9, 600, null);
 
-            // The main window is built while the splash is up, so its constructor (settings read,
-            // first page) runs before the splash timer starts.
+            // The main window is built while the splash is up and its timer runs, so the time its
+            // constructor (settings read, first page) takes counts toward the minimum.
+            Stopwatch splashTimer = new Stopwatch();
+            splashTimer.Start();
             MainWindow main = new MainWindow();
 
             Task splashTask = new Task(() => {
-                Stopwatch splashTimer = new Stopwatch();
-                splashTimer.Start();
                 splashTimer.Stop();
-                // The stopwatch is stopped straight after starting, so elapsed time is near zero
-                // and the wait is close to the full 1500 ms.
+                // The splash stays up for at least MINIMUM_SPLASH_TIME in all.
                 int sleepTime = MINIMUM_SPLASH_TIME - (int)splashTimer.ElapsedMilliseconds;
                 if (sleepTime > 0) Thread.Sleep(sleepTime);
                 

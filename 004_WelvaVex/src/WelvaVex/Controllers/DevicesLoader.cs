@@ -117,7 +117,9 @@ namespace WelvaVex.Controllers
                 // In silent mode the list is replaced only when the count changed. With a
                 // non-empty query and equal count, an element-by-element match leaves the current
                 // list and raises no events.
-                if ((!silent) || (devicesCollection.Count != collection.Count))
+                // Taken before devicesCollection is replaced below, after which the counts match.
+                bool countChanged = devicesCollection.Count != collection.Count;
+                if ((!silent) || countChanged)
                 {
                     if (collection.Count.Equals(devicesCollection.Count) && !string.IsNullOrWhiteSpace(searchQuery))
                     {
@@ -138,7 +140,7 @@ namespace WelvaVex.Controllers
                     devicesCollection = prepareDataSource(searchQuery, preloaded, loadError);
                 }
                 Application.Current.Dispatcher.Invoke(delegate {
-                    if ((!silent) || (devicesCollection.Count != collection.Count))
+                    if ((!silent) || countChanged)
                     {
                         if (OnPreloadedDevices != null)
                         {

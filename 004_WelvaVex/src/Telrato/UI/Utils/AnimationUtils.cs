@@ -141,7 +141,7 @@ namespace Telrato.UI.Utils
             // The target is set before RenderTransform is replaced below; the path is only
             // resolved when the storyboard begins, so this order works as long as the storyboard
             // is begun after the method returns.
-            Storyboard.SetTargetProperty(slideOutAnim, new PropertyPath("(UIElement.RenderTransform).(CompositeTransform.TranslateY)"));
+            Storyboard.SetTargetProperty(slideOutAnim, new PropertyPath("(UIElement.RenderTransform).(TranslateTransform.Y)"));
             Storyboard.SetTarget(slideOutAnim, obj);
 
             if(onComplete!=null)
@@ -180,7 +180,7 @@ namespace Telrato.UI.Utils
             var sb = new Storyboard();
 
             var slideOutAnim = new DoubleAnimationUsingKeyFrames();
-            Storyboard.SetTargetProperty(slideOutAnim, new PropertyPath("(UIElement.RenderTransform).(CompositeTransform.TranslateX)"));
+            Storyboard.SetTargetProperty(slideOutAnim, new PropertyPath("(UIElement.RenderTransform).(TranslateTransform.X)"));
             Storyboard.SetTarget(slideOutAnim, obj);
 
             if (onComplete != null)
@@ -455,10 +455,10 @@ namespace Telrato.UI.Utils
 
         private const string TRANSFORM_SCALE_Y = "RenderTransform.ScaleY";
 
-        private const string TRANSFORM_TRANSLATE_Y = "RenderTransform.TranslateY";
-        private const string TRANSFORM_TRANSLATE_X = "RenderTransform.TranslateX";
+        private const string TRANSFORM_TRANSLATE_Y = "RenderTransform.Y";
+        private const string TRANSFORM_TRANSLATE_X = "RenderTransform.X";
 
-        private const string TRANSFORM_ANGLE = "(UIElement.RenderTransform).(CompositeTransform.Rotation)";
+        private const string TRANSFORM_ANGLE = "(UIElement.RenderTransform).(RotateTransform.Angle)";
 
 
         /// <summary>

@@ -160,9 +160,10 @@ namespace WelvaVex.UI.Controls {
             if (serviceStatus != status) {
                 System.Diagnostics.Debug.WriteLine("updating status");
                 serviceStatus = status;
-                // Invoke blocks this pool thread until the UI thread has set the text.
+                // Invoke blocks this pool thread until the UI thread has set the text. Ticks may
+                // overlap, so a text whose status is no longer the newest is not shown.
                 this.Dispatcher.Invoke(() => {
-                    serviceStatusView.Text = sb.ToString();
+                    if (serviceStatus == status) serviceStatusView.Text = sb.ToString();
                 });
             }
         }

@@ -139,6 +139,9 @@ namespace WelvaVex.UI.Pages
                     this.noContentView.Visibility = Visibility.Collapsed;
                     this.forwardListView.Visibility = Visibility.Visible;
                 }
+
+                // Items reloaded from settings are unchecked, so the buttons follow them.
+                determineEditingEnabled();
             });
 
         }
@@ -336,7 +339,14 @@ namespace WelvaVex.UI.Pages
                 var settings = SecureStorage.getSettingsContent();
                 // Only Associations is written, which is the same shape importClicked parses back.
                 string output = AbstractMessage.Serialize(settings.Associations);
-                File.WriteAllText(dlg.FileName, output);
+                try
+                {
+                    File.WriteAllText(dlg.FileName, output);
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show("The file could not be written.");
+                }
             }
         }
 

@@ -155,8 +155,8 @@ namespace WelvaVex.UI.Pages
 			}
 
 			// A reply with an empty error message is also treated as success and moves on to the
-			// password step.
-			if (response.isValid() || String.IsNullOrEmpty(response.getError().getMessage()))
+			// password step; an invalid reply with no error object is not.
+			if (response.isValid() || (response.getError() != null && String.IsNullOrEmpty(response.getError().getMessage())))
 			{
 				LoginEmailPage.CURRENT_EMAIL = email;
 				MainWindow.Instance.GoToPage(new LoginPasswordPage());

@@ -130,7 +130,7 @@ namespace WelvaVex.UI.Pages
                 await Task.Delay(toWait);
             }
 
-            if (response.isValid())
+            if (response != null && response.isValid())
             {
                 // A non-null AuthyToken means a second factor is required. No session token is
                 // stored, and the flow continues on the second-factor page.
@@ -162,7 +162,7 @@ namespace WelvaVex.UI.Pages
             }
             else
             {
-                if (response.getError() != null)
+                if (response != null && response.getError() != null)
                     PageHandler.setError(response.getError().getMessage(), this.errorView, this.inputBox);
 
                 // On failure the spinner is hidden only after the error is set, leaving the user
