@@ -131,43 +131,55 @@ namespace GalroRio
             EventWaitHandle eventWaitHandle =
                         new EventWaitHandle(true, EventResetMode.AutoReset, "91b022e0-303d-4659-8d99-4fd739c17849");
             eventWaitHandle.WaitOne();
-            AvailabilityProvider.Init();
-            // Every forward closes before the saved associations start again, so removed or edited
-            // pairings stop listening.
-            foreach (RoutingServer server in runningServers)
+            try
             {
-                server.close();
+                // The device polling callback changes runningServers too, under the same lock.
+                lock (runningServers)
+                {
+                    AvailabilityProvider.Init();
+                    // Every forward closes before the saved associations start again, so removed
+                    // or edited pairings stop listening.
+                    foreach (RoutingServer server in runningServers)
+                    {
+                        server.close();
+                    }
+                    runningServers.Clear();
+
+                    SettingsMessage settings = SecureStorage.getSettingsContent();
+
+                    // Edits are reported only when at least one counter is nonzero.
+                    if (!(settings.ForwardsChanged == 0 && settings.ForwardsCreated == 0 && settings.ForwardsRemoved == 0))
+                    {
+                        ServiceKeenTracker.Instance.sendEdits(settings.ForwardsCreated, settings.ForwardsChanged, settings.ForwardsRemoved, settings.SessionStarted,
+                            settings.User != null ? settings.User.Email : null);
+                    }
+
+                    //send installation to track.
+                    if (!string.IsNullOrWhiteSpace(settings.InstallationToTrack))
+                    {
+                        FinalizerTracker.Instance.sendInstallation(settings.InstallationToTrack);
+                        // Cleared before the commit so the installation is reported only once.
+                        settings.InstallationToTrack = null;
+                    }
+
+                    foreach (DevicePortAssociation association in settings.Associations)
+                    {
+                        startServer(association);
+                    }
+                    // Counters restart from zero with a new session once they have been reported.
+                    settings.SessionStarted = DateTime.Now;
+                    settings.ForwardsChanged = 0;
+                    settings.ForwardsCreated = 0;
+                    settings.ForwardsRemoved = 0;
+                    SecureStorage.commitSettings(settings);
+                }
             }
-            runningServers.Clear();
-
-            SettingsMessage settings = SecureStorage.getSettingsContent();
-
-            // Edits are reported only when at least one counter is nonzero.
-            if (!(settings.ForwardsChanged == 0 && settings.ForwardsCreated == 0 && settings.ForwardsRemoved == 0))
+            finally
             {
-                ServiceKeenTracker.Instance.sendEdits(settings.ForwardsCreated, settings.ForwardsChanged, settings.ForwardsRemoved, settings.SessionStarted,
-                    settings.User != null ? settings.User.Email : null);
+                // Set even when the review fails, so later reviews are not blocked for good.
+                eventWaitHandle.Set();
+                eventWaitHandle.Dispose();
             }
-
-            //send installation to track.
-            if (!string.IsNullOrWhiteSpace(settings.InstallationToTrack))
-            {
-                FinalizerTracker.Instance.sendInstallation(settings.InstallationToTrack);
-                // Cleared before the commit so the installation is reported only once.
-                settings.InstallationToTrack = null;
-            }
-
-            foreach (DevicePortAssociation association in settings.Associations)
-            {
-                startServer(association);
-            }
-            // Counters restart from zero with a new session once they have been reported.
-            settings.SessionStarted = DateTime.Now;
-            settings.ForwardsChanged = 0;
-            settings.ForwardsCreated = 0;
-            settings.ForwardsRemoved = 0;
-            SecureStorage.commitSettings(settings);
-            eventWaitHandle.Set();
         }
         protected override void OnStart(string[] args)
         {
@@ -190,8 +202,11 @@ namespace GalroRio
                     unauthorizedDevices = list;
                     // Device check first, since it may start missing forwards; the port check then
                     // closes any whose ports are no longer permitted.
-                    checkAllowedDevicesAndCurrentConnections(list);
-                    checkAndStopDisallowedServers();
+                    lock (runningServers)
+                    {
+                        checkAllowedDevicesAndCurrentConnections(list);
+                        checkAndStopDisallowedServers();
+                    }
                 };
                 deviceValidator.startPolling();
             }).Start();
@@ -306,6 +321,15 @@ namespace GalroRio
 
         protected override void OnStop()
         {
+            // The forwards close with the service; the next OnStart's review starts them again.
+            lock (runningServers)
+            {
+                foreach (RoutingServer server in runningServers)
+                {
+                    server.close();
+                }
+                runningServers.Clear();
+            }
             if (myServiceHost != null)
             {
                 myServiceHost.Close();
