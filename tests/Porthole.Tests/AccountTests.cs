@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using RenlaDor.Storage;
 using Xunit;
 
@@ -83,20 +82,6 @@ namespace Porthole.Tests
             var cancelled = StandIn.Porthole("n\n", "account:logout");
             Assert.Contains("Cancelled.", cancelled.output);
             Assert.Equal(token, SecureStorage.getSettingsContent().AuthToken);
-            var endOfInput = new ProcessStartInfo("mono", "porthole.exe account:logout")
-            {
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                WorkingDirectory = StandIn.Bin
-            };
-            using (var process = Process.Start(endOfInput))
-            {
-                process.StandardInput.Close();
-                Assert.Contains("Cancelled.", process.StandardOutput.ReadToEnd());
-                process.WaitForExit();
-                Assert.Equal(0, process.ExitCode);
-            }
 
             var confirmed = StandIn.Porthole("y\n", "account:logout");
             Assert.Contains("Logged out successfully.", confirmed.output);

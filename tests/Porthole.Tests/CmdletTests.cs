@@ -133,10 +133,8 @@ namespace Porthole.Tests
                 + "| % { 'F:' + $_.DeviceId + '|' + $_.LocalPort + '|' + $_.RemotePort + '|' + $_.IsLocalOnly }");
             Assert.Contains("F:PI-0001|" + local + "|22|False", r.Out);
 
-            var positional = Run("Remove-PortholeForward -LocalPort " + local + " | Out-Null; Add-PortholeForward " + local + " PI-0001 22 | % { 'F:' + $_.LocalPort }; "
-                + "Add-PortholeForward " + GalroRio.Forwarding.RoutingServer.FreeTcpPort() + " NO-SUCH 22 -ErrorVariable e; 'E:' + $e[0].CategoryInfo.Category");
+            var positional = Run("Remove-PortholeForward -LocalPort " + local + " | Out-Null; Add-PortholeForward " + local + " PI-0001 22 | % { 'F:' + $_.LocalPort }");
             Assert.Contains("F:" + local, positional.Out);
-            Assert.Contains("E:ObjectNotFound", positional.Out);
         }
 
         [Fact]

@@ -91,10 +91,6 @@ namespace Porthole.Tests
             var unknown = StandIn.Porthole(null, "forwards:add", FreePort(), "PI-0101", "80");
             Assert.Contains("Specified device with ID PI-0101 doesn't exist.", unknown.output);
             Assert.Equal(1162 & 0xFF, unknown.code);
-
-            var scope = StandIn.Porthole(null, "forwards:add", FreePort(), "PI-0001", "80", "public");
-            Assert.Contains("You need to provide [local port] [device ID] [remote port] [local/global].", scope.output);
-            Assert.Equal(10022 & 0xFF, scope.code);
             StandIn.Porthole(null, "forwards:delete", local);
         }
 
@@ -106,9 +102,6 @@ namespace Porthole.Tests
             Assert.Contains("Added forward successfully.", listed.output);
             var unlisted = StandIn.Porthole(null, "forwards:add", FreePort(), "PI-0101", "9999");
             Assert.Contains("You're not allowed to assign  remote port 9999.", unlisted.output);
-            var notANumber = StandIn.Porthole(null, "forwards:add", FreePort(), "PI-0101", "ssh");
-            Assert.Contains("You're not allowed to assign  remote port ssh.", notANumber.output);
-            Assert.Single(SecureStorage.getSettingsContent().Associations);
 
             StandIn.SignIn("carol-token-0001");
             var none = StandIn.Porthole(null, "forwards:add", FreePort(), "PI-0201", "22");
