@@ -302,17 +302,7 @@ namespace porthole.Handlers
 				shouldEndSession = true;
 				goBackToDefaultMode();
 				this.Errors.Add(new System.Management.Automation.ErrorRecord(new System.Runtime.InteropServices.ExternalException("Connection timed out."), "ConnectionTimeout", ErrorCategory.ConnectionError, null));
-				// Posting Return to the main window unblocks the pending ReadKey; the reading
-				// thread is then aborted so the cmdlet can return its errors.
-				ThreadPool.QueueUserWorkItem((object o) => {
-					var windowHandle = Process.GetCurrentProcess().MainWindowHandle;
-					PostMessage(windowHandle, WM_KEYDOWN, VK_RETURN, 0);
-					if (TerminalSessionThread != null)
-					{
-						TerminalSessionThread.Abort();
-						TerminalSessionThread = null;
-					}
-				});
+				releaseSessionRead();
 			}
 			else
 			{
@@ -343,8 +333,8 @@ namespace porthole.Handlers
 		}
 
 		/// <summary>
-		/// Releases the cmdlet's pending ReadKey as onTimeout does, when the session ends another
-		/// way.
+		/// Posting Return to the main window unblocks the pending ReadKey; the reading thread is
+		/// then aborted so the cmdlet can return its errors. Used whenever a cmdlet session ends.
 		/// </summary>
 		private void releaseSessionRead()
 		{
