@@ -169,17 +169,13 @@ namespace porthole.Handlers
                             }
                             else if (user.ForwardingPorts.Count > 0)
                             {
-                                try
+                                // A remotePort that does not parse as a long is not in the list
+                                // either, so it is refused the same way.
+                                if (!long.TryParse(remotePort, out long remotePortInt) || !user.ForwardingPorts.Contains(remotePortInt))
                                 {
-                                    // A remotePort that does not parse as a long is not in the
-                                    // list either, so it is refused the same way.
-                                    if (!long.TryParse(remotePort, out long remotePortInt) || !user.ForwardingPorts.Contains(remotePortInt))
-                                    {
-                                        cantAssign = true;
-                                        Console.WriteLine("You\'re not allowed to assign  remote port " + remotePort + ".\n");
-                                    }
+                                    cantAssign = true;
+                                    Console.WriteLine("You\'re not allowed to assign  remote port " + remotePort + ".\n");
                                 }
-                                catch (Exception) { }
                             }
                         }
                         
