@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Windows console calls that DeviceHandler makes (kernel32 GetStdHandle,
  * GetConsoleMode, SetConsoleMode, GetLastError, CloseHandle; User32 PostMessage), which Mono has
- * no library for on Linux. porthole's dllmap (001_portholeHandlers/portholeHandlers.dll.config)
+ * no library for on Linux. porthole's dllmap (portholeHandlers/portholeHandlers.dll.config)
  * points those imports here. It answers as a console that supports virtual-terminal mode: the
  * standard handles keep the modes they are given. There are no windows to post messages to.
  */
