@@ -11,7 +11,6 @@ using ShellCore.Networking;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Management.Automation;
@@ -21,7 +20,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
-using System.Windows.Forms;
 using Timer = System.Timers.Timer;
 
 namespace porthole.Handlers
@@ -432,7 +430,7 @@ namespace porthole.Handlers
 		{
 			// Sets the connection from the port number the handler reports, and overwrites any
 			// connection set from the ports REST call.
-			currentDeviceConnection = new DeviceConnection(identity, (long?)e);
+			currentDeviceConnection = new DeviceConnection(identity, e);
 		}
 
 		/// <summary>
@@ -509,7 +507,6 @@ namespace porthole.Handlers
 		private void Handler_OnRouteSet(object sender, RouteInfo e)
 		{
 			routeSet = true;
-			Rectangle r = Screen.PrimaryScreen.WorkingArea;
 
 			Debug.WriteLine("got chars:" + BitConverter.ToString(e.Route));
 			stdOut.Write(e.Route, 0, e.Route.Length);
@@ -696,7 +693,6 @@ namespace porthole.Handlers
 		private void Handler_DispatchOnRouteSet(object sender, RouteInfo e)
 		{
 			routeSet = true;
-			Rectangle r = Screen.PrimaryScreen.WorkingArea;
 
 			Debug.WriteLine("got chars:" + BitConverter.ToString(e.Route));
 			if (!initialsSent)

@@ -281,7 +281,7 @@ namespace porthole.Handlers
             {
                 string hdeviceName = "Device name";
                 string hlocalPort = "Local port";
-                string hiso = "Is local only";
+                string hisLocalOnly = "Is local only";
                 string hdeviceId = "Device ID";
                 string hremotePort = "Remote port";
 
@@ -291,7 +291,7 @@ namespace porthole.Handlers
                 int lengthLocalPort = hlocalPort.Length;
                 // The "Is local only" values are "YES" or "NO", which are never longer than the
                 // header, so this width is not scanned.
-                int lengthIso = hiso.Length;
+                int lengthIsLocalOnly = hisLocalOnly.Length;
                 int lengthDeviceId = hdeviceId.Length;
                 int lengthRemotePort = hremotePort.Length;
 
@@ -326,16 +326,16 @@ namespace porthole.Handlers
                 // A negative alignment in a composite format item left-aligns the value and pads
                 // it to that width. With lengthDeviceName 11, the item becomes "{0,-11}".
                 Console.WriteLine("{0," + -(lengthDeviceName) + "} {1," + -(lengthLocalPort) + "} {2,"
-                    + -(lengthIso) + "} {3," + -(lengthDeviceId) + "} {4," + -(lengthRemotePort) + "}",
+                    + -(lengthIsLocalOnly) + "} {3," + -(lengthDeviceId) + "} {4," + -(lengthRemotePort) + "}",
                     hdeviceName,
                     hlocalPort,
-                    hiso, hdeviceId, hremotePort
+                    hisLocalOnly, hdeviceId, hremotePort
                 );
                 Console.WriteLine();
                 foreach (DevicePortAssociation association in settings.Associations)
                 {
                     Console.WriteLine(String.Format("{0," + -(lengthDeviceName) + "} {1," + -(lengthLocalPort) + "} {2,"
-                        + -(lengthIso) + "} {3," + -(lengthDeviceId) + "} {4," + -(lengthRemotePort) + "}",
+                        + -(lengthIsLocalOnly) + "} {3," + -(lengthDeviceId) + "} {4," + -(lengthRemotePort) + "}",
                         association.Device.Name,
                         association.LocalPort,
                         association.IsUnrestricted ? "NO" : "YES",
