@@ -20,7 +20,7 @@ namespace Porthole.Tests
         /// </summary>
         static readonly string Pwsh = Environment.GetEnvironmentVariable("PWSH") ?? Path.Combine(StandIn.Root, ".tools/pwsh");
 
-        static readonly string Module = Path.Combine(StandIn.Root, "002_portholeCmdlet/bin",
+        static readonly string Module = Path.Combine(StandIn.Root, "portholeCmdlet/bin",
             new DirectoryInfo(StandIn.Bin).Parent.Name, "net48/portholeCmdlet.dll");
 
         readonly string url;

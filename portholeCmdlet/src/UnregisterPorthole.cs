@@ -4,7 +4,7 @@ namespace portholeCmdlet
 {
     [Cmdlet(VerbsLifecycle.Unregister, "Porthole")]
     [OutputType(typeof(bool))]
-    public class UnegisterPorthole:Cmdlet
+    public class UnregisterPorthole:Cmdlet
     {
         protected override void ProcessRecord()
         {

@@ -6,7 +6,7 @@ namespace portholeCmdlet
 {
     [Cmdlet(VerbsLifecycle.Invoke, "PortholeDeviceTerminal")]
     [OutputType(typeof(void))]
-    public class InvokePortholeDevice:Cmdlet
+    public class InvokePortholeDeviceTerminal:Cmdlet
     {
         [Parameter(Position = 0, ValueFromPipelineByPropertyName = true, Mandatory = true)]
         public string Device { get; set; }
@@ -21,8 +21,8 @@ namespace portholeCmdlet
 
             if (!CommandProcessor.Instance(this).checkUser()) return;
 
-            var commandHandler = CommandProcessor.Instance(this).DeviceHandler;
-            var task = commandHandler.commandConnectToDevice(Device);
+            var deviceHandler = CommandProcessor.Instance(this).DeviceHandler;
+            var task = deviceHandler.commandConnectToDevice(Device);
             try
             {
                 task.Wait();
@@ -34,9 +34,9 @@ namespace portholeCmdlet
             catch (System.Exception ex)
             {
                 Debug.WriteLine(ex);
-                if (commandHandler.Errors != null && commandHandler.Errors.Count > 0)
+                if (deviceHandler.Errors != null && deviceHandler.Errors.Count > 0)
                 {
-                    foreach (var error in commandHandler.Errors)
+                    foreach (var error in deviceHandler.Errors)
                     {
                         WriteError(error);
                     }
