@@ -57,7 +57,7 @@ namespace GalroRio
 
             // Session length is the difference of the two converted times. It is always added, so
             // an event with no counts and no name still carries it.
-            Int64 elapsed = (Int64)(DateUtils.DateTimeToMillis(DateTime.Now) - DateUtils.DateTimeToMillis(started));
+            Int64 elapsed = DateUtils.DateTimeToMillis(DateTime.Now) - DateUtils.DateTimeToMillis(started);
             eventData.Add(KEY_SESSION_TIME, elapsed);
 
             TrackRawEvent(SESSION_EVENT, eventData, false);

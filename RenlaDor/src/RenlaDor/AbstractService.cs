@@ -334,23 +334,23 @@ namespace RenlaDor
                     try
                     {
                         // if the error is a list; otherwise its fields hold single values
-                        object stub;
+                        object errorBody;
                         try
                         {
-                            stub = AbstractNetworkMessage.FromJsonString<Dictionary<string, List<string>>>(responseJson);
+                            errorBody = AbstractNetworkMessage.FromJsonString<Dictionary<string, List<string>>>(responseJson);
                         }
                         catch (Newtonsoft.Json.JsonException)
                         {
-                            stub = AbstractNetworkMessage.FromJsonString<Dictionary<string, object>>(responseJson);
+                            errorBody = AbstractNetworkMessage.FromJsonString<Dictionary<string, object>>(responseJson);
                         }
 
-                        if (stub is Dictionary<string, List<string>>)
+                        if (errorBody is Dictionary<string, List<string>>)
                         {
-                            errors = (Dictionary<string, List<string>>)stub;
+                            errors = (Dictionary<string, List<string>>)errorBody;
                         }
-                        else if (stub is Dictionary<string, object>)
+                        else if (errorBody is Dictionary<string, object>)
                         {
-                            var simpleDict = stub as Dictionary<string, object>;
+                            var simpleDict = errorBody as Dictionary<string, object>;
                             errors = new Dictionary<string, List<string>>();
                             foreach (string key in simpleDict.Keys)
                             {

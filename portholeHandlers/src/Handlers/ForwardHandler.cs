@@ -88,7 +88,7 @@ namespace porthole.Handlers
             Console.WriteLine("Creating new forward...");
 
             // The local port must be free on this machine before the saved settings are consulted.
-            if (!RoutingServer.checkPortAvailablility(localPort))
+            if (!RoutingServer.checkPortAvailability(localPort))
             {
                 if (!isCmdlet)
                 {

@@ -111,7 +111,7 @@ namespace DalmeTor.Controllers
                 return (int) sc.Status;
                     
             }
-            return -1;
+            return STATUS_NOT_INSTALLED;
         }
 
         /// <summary>

@@ -138,7 +138,7 @@ namespace GalroRio.Forwarding
         /// <summary>
         /// Whether the local port can be listened on: false when it is taken or not a port number.
         /// </summary>
-        public static bool checkPortAvailablility(string port)
+        public static bool checkPortAvailability(string port)
         {
             int number;
             if (!int.TryParse(port, out number) || number < IPEndPoint.MinPort || number > IPEndPoint.MaxPort)

@@ -39,7 +39,6 @@ namespace RenlaDor.Networking
 
 
         private string getUserAgent() {
-                StringBuilder builder = new StringBuilder();
                 string version = null;
                 try
                 {

@@ -310,7 +310,7 @@ namespace WelvaVex.UI.Pages
             }
 
             string localPort = localPortView.Text.Trim();
-            if (!RoutingServer.checkPortAvailablility(localPort))
+            if (!RoutingServer.checkPortAvailability(localPort))
             {
                 errorView.Visibility = Visibility.Visible;
                 return false;
