@@ -219,10 +219,8 @@ namespace WelvaVex.Controllers
                 if (response.isValid())
                 {
                     List<RESTShellDevice> deviceResponse = response.getExpectedResponse();
-                    int cnt = 0;
                     foreach (RESTShellDevice dev in deviceResponse)
                     {
-                        cnt++;
                         // Online must have a value for every device; true maps to state 2, false
                         // to 1.
                         dev.OnlineState = dev.Online.Value ? (short)2 : (short)1;

@@ -136,7 +136,7 @@ namespace WelvaVex.Windows
                 });
                 // The logout response is not checked; stored settings are cleared whether or not
                 // the server call succeeds.
-                RESTHTTPResponse<Object> response = await ShellAPI.Instance().GetShellRESTService().logout();
+                await ShellAPI.Instance().GetShellRESTService().logout();
                 SettingsMessage emptySettings = new SettingsMessage();
                 // Saving an empty settings object also changes the watched settings file, which
                 // can raise OnSettingsChanged.

@@ -252,12 +252,12 @@ namespace Telrato.UI.Utils
 
             var sb = new Storyboard();
 
-            var slideOutAnim = new DoubleAnimationUsingKeyFrames();
-            Storyboard.SetTargetProperty(slideOutAnim, new PropertyPath(TRANSFORM_ANGLE));
-            Storyboard.SetTarget(slideOutAnim, obj);
+            var rotateAnim = new DoubleAnimationUsingKeyFrames();
+            Storyboard.SetTargetProperty(rotateAnim, new PropertyPath(TRANSFORM_ANGLE));
+            Storyboard.SetTarget(rotateAnim, obj);
 
             if (onComplete != null)
-                slideOutAnim.Completed += onComplete;
+                rotateAnim.Completed += onComplete;
 
             // The centre origin of (0.5, 0.5) makes the rotation spin in place instead of around
             // the top-left corner.
@@ -277,10 +277,10 @@ namespace Telrato.UI.Utils
             frame2.Value = to;
 
 
-            slideOutAnim.KeyFrames.Add(frame1);
-            slideOutAnim.KeyFrames.Add(frame2);
+            rotateAnim.KeyFrames.Add(frame1);
+            rotateAnim.KeyFrames.Add(frame2);
 
-            sb.Children.Add(slideOutAnim);
+            sb.Children.Add(rotateAnim);
 
             return sb;
         }
@@ -381,55 +381,55 @@ namespace Telrato.UI.Utils
         {
             var sb = new Storyboard();
 
-            var widthAnim = new DoubleAnimation();
+            var scaleXAnim = new DoubleAnimation();
 
             // Scale must stay at index 0 and translate at index 1, because the property paths
             // below address the children by these positions.
             var tg = new TransformGroup();
-            var scal = new ScaleTransform();
+            var scale = new ScaleTransform();
             // CenterX and CenterY are in device-independent pixels, not fractions, so 0.5 leaves
             // scaling anchored near the top-left corner.
-            scal.CenterX = .5;
-            scal.CenterY = .5;
-            tg.Children.Add(scal);
+            scale.CenterX = .5;
+            scale.CenterY = .5;
+            tg.Children.Add(scale);
             tg.Children.Add(new TranslateTransform());
             obj.RenderTransform = tg;
 
-            widthAnim.AutoReverse = false;
+            scaleXAnim.AutoReverse = false;
 
-            widthAnim.Duration = TimeSpan.FromMilliseconds(durationMillis);
+            scaleXAnim.Duration = TimeSpan.FromMilliseconds(durationMillis);
 
-            widthAnim.To = to;
-            widthAnim.From = from;
+            scaleXAnim.To = to;
+            scaleXAnim.From = from;
 
-            Storyboard.SetTarget(widthAnim, obj);
+            Storyboard.SetTarget(scaleXAnim, obj);
 
-            Storyboard.SetTargetProperty(widthAnim, new PropertyPath("RenderTransform.Children[0].ScaleX"));
-
-
-            var sizeAnim = new DoubleAnimation();
-            sizeAnim.AutoReverse = false;
-
-            sizeAnim.Duration = TimeSpan.FromMilliseconds(durationMillis);
-
-            sizeAnim.To = to;
-            sizeAnim.From = from;
-            Storyboard.SetTarget(sizeAnim, obj);
+            Storyboard.SetTargetProperty(scaleXAnim, new PropertyPath("RenderTransform.Children[0].ScaleX"));
 
 
-            Storyboard.SetTargetProperty(sizeAnim, new PropertyPath("RenderTransform.Children[0].ScaleY"));
+            var scaleYAnim = new DoubleAnimation();
+            scaleYAnim.AutoReverse = false;
+
+            scaleYAnim.Duration = TimeSpan.FromMilliseconds(durationMillis);
+
+            scaleYAnim.To = to;
+            scaleYAnim.From = from;
+            Storyboard.SetTarget(scaleYAnim, obj);
+
+
+            Storyboard.SetTargetProperty(scaleYAnim, new PropertyPath("RenderTransform.Children[0].ScaleY"));
 
 
 
 
             if (easing != null)
             {
-                widthAnim.EasingFunction = easing;
-                sizeAnim.EasingFunction = easing;
+                scaleXAnim.EasingFunction = easing;
+                scaleYAnim.EasingFunction = easing;
             }
 
-            sb.Children.Add(widthAnim);
-            sb.Children.Add(sizeAnim);
+            sb.Children.Add(scaleXAnim);
+            sb.Children.Add(scaleYAnim);
 
 
             var translateAnim = new DoubleAnimation();

@@ -63,15 +63,15 @@ namespace WelvaVex.UI.Pages
 
             // True means text is present and Next should be active. The fade runs only when that
             // state flips.
-            bool nextHidden = inputBox.Text.Length > 0;
-            if (nextHidden != nextButton.IsHitTestVisible)
+            bool nextValid = inputBox.Text.Length > 0;
+            if (nextValid != nextButton.IsHitTestVisible)
             {
-                var nextAnim = Telrato.UI.Utils.AnimationUtils.PrepareFadeAnimation(nextButton, nextHidden ? 0.5 : 1, nextHidden ? 1 : 0.5);
+                var nextAnim = Telrato.UI.Utils.AnimationUtils.PrepareFadeAnimation(nextButton, nextValid ? 0.5 : 1, nextValid ? 1 : 0.5);
                 var fadeBoard = new Storyboard();
                 fadeBoard.Children.Add(nextAnim);
                 fadeBoard.Begin();
 
-                nextButton.IsHitTestVisible = nextHidden;
+                nextButton.IsHitTestVisible = nextValid;
             }
             bool shouldHide = inputBox.Text.Length <= 0;
             
