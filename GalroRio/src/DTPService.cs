@@ -83,7 +83,6 @@ namespace GalroRio
             SettingsMessage settings = SecureStorage.getSettingsContent();
             if (settings.User != null && settings.User.ForwardingPorts != null)
             {
-                RESTShellUser user = settings.User;
                 // A sole -1 entry skips the port check.
                 if(settings.User.ForwardingPorts.Count == 1 && settings.User.ForwardingPorts.First().Equals(-1))
                 {
