@@ -42,9 +42,9 @@ namespace InstallationFinalizer
             {
                 // "@" selects the single instance of this WMI class.
                 ManagementObject systemInfo = new ManagementObject("Win32_OperatingSystem=@");
-                string biosSerialNumber = (string)systemInfo["SerialNumber"];
+                string osSerialNumber = (string)systemInfo["SerialNumber"];
                 SettingsMessage currentSettings = SecureStorage.getSettingsContent();
-                currentSettings.InstallationToTrack = biosSerialNumber;
+                currentSettings.InstallationToTrack = osSerialNumber;
                 SecureStorage.commitSettings(currentSettings);
             }
             catch (System.Exception ex)
