@@ -532,15 +532,7 @@ namespace porthole.Handlers
 					}
 					else
 					{
-						// Should just avoid the next blocking read
-						ThreadPool.QueueUserWorkItem((object o) => {
-							var windowHandle = Process.GetCurrentProcess().MainWindowHandle;
-							PostMessage(windowHandle, WM_KEYDOWN, VK_RETURN, 0);
-							if (TerminalSessionThread != null) {
-								TerminalSessionThread.Abort();
-								TerminalSessionThread = null;
-							}
-						});
+						releaseSessionRead();
 					}
 				}
 			}
