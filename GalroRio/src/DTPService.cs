@@ -138,11 +138,7 @@ namespace GalroRio
                     AvailabilityProvider.Init();
                     // Every forward closes before the saved associations start again, so removed
                     // or edited pairings stop listening.
-                    foreach (RoutingServer server in runningServers)
-                    {
-                        server.close();
-                    }
-                    runningServers.Clear();
+                    closeRunningServers();
 
                     SettingsMessage settings = SecureStorage.getSettingsContent();
 
@@ -180,6 +176,15 @@ namespace GalroRio
                 eventWaitHandle.Dispose();
             }
         }
+        private void closeRunningServers()
+        {
+            foreach (RoutingServer server in runningServers)
+            {
+                server.close();
+            }
+            runningServers.Clear();
+        }
+
         protected override void OnStart(string[] args)
         {
             if (myServiceHost != null)
@@ -323,11 +328,7 @@ namespace GalroRio
             // The forwards close with the service; the next OnStart's review starts them again.
             lock (runningServers)
             {
-                foreach (RoutingServer server in runningServers)
-                {
-                    server.close();
-                }
-                runningServers.Clear();
+                closeRunningServers();
             }
             if (myServiceHost != null)
             {
